@@ -54,6 +54,9 @@ namespace RebindControls.Tests
             return world;
         }
 
+        /// <summary>All that was printed, the log included.</summary>
+        public string Output => _output.ToString();
+
         /// <summary>What the commands print, the log included.</summary>
         public string Do(params string[] commands)
         {
