@@ -29,7 +29,8 @@ namespace RebindControls
         private static float _nextRescan;
         private static Action<string> _set;
 
-        internal static bool Active => _id != null;
+        // Also until what ended the listen is let go, so that a Delete just captured is no reset.
+        internal static bool Active => _id != null || _releasing;
 
         internal static string Text(string id)
         {
