@@ -80,11 +80,13 @@ namespace RebindControls.Tests
         [Fact]
         public void R3_EveryChangeRewritesTheFile()
         {
-            var world = World.Start("# mine\nGameplay/OpenPauseMenu/0=<Keyboard>/p|<Keyboard>/escape\n", "tab Controls", "frames 2");
+            var world = World.Start("# mine\nGameplay/OpenPauseMenu/0=<Keyboard>/p|<Keyboard>/escape\nGameplay/ShowStats/0=<Keyboard>/g\n",
+                                    "tab Controls", "frames 2");
             world.Do("click kb 0 Emote", "frames 1", "press <Keyboard>/k", "frames 1");
 
             Assert.Equal(new[] { "# The game's controls changed in Options → Controls: Map/Action/binding=new input|the game's input",
                                  "Gameplay/OpenPauseMenu/0=<Keyboard>/p|<Keyboard>/escape",
+                                 "Gameplay/ShowStats/0=<Keyboard>/g",
                                  "Gameplay/ShowRadialMenu/0=<Keyboard>/k|<Keyboard>/e" },
                          File.ReadAllLines(World.SavedPath));
         }

@@ -370,7 +370,7 @@ namespace RebindControls
                 var lines = new List<string>
                     { "# The game's controls changed in Options → Controls: Map/Action/binding=new input|the game's input" };
                 foreach ((string key, string path) in Overrides)
-                    lines.Add(key + "=" + path + "|" + (Defaults.TryGetValue(key, out string d) ? d : ""));
+                    lines.Add(key + "=" + path + (Defaults.TryGetValue(key, out string d) ? "|" + d : ""));
                 // Replaces the whole file each time.
                 File.WriteAllLines(FilePath, lines);
             }
