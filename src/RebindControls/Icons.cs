@@ -210,7 +210,7 @@ namespace RebindControls
             { "leftShoulder", ("xbox_lb", "playstation_l1", "steamdeck_l1") }, { "rightShoulder", ("xbox_rb", "playstation_r1", "steamdeck_r1") },
             { "leftTrigger", ("xbox_lt", "playstation_l2", null) }, { "rightTrigger", ("xbox_rt", "playstation_r2", null) },
             { "start", ("xbox_start", "playstation_options", "steamdeck_start") }, { "select", ("xbox_options", null, null) },
-            { "rightStickPress", ("xbox_R", "ps_R3", null) },
+            { "rightStickPress", ("xbox_rs", "playstation_r3", null) },
             { "dpad/up", ("xbox_up", "playstation_up", "steamdeck_up") }, { "dpad/down", ("xbox_down", "playstation_down", "steamdeck_down") },
             { "dpad/left", ("xbox_left", "playstation_left", "steamdeck_left") }, { "dpad/right", ("xbox_right", "playstation_right", "steamdeck_right") },
             { "dpad", ("xbox_up", "playstation_dpad", "steamdeck_dpad") },
