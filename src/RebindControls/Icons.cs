@@ -72,9 +72,9 @@ namespace RebindControls
                 {
                     // The same distance as in Keycap, with the edges at 0.5 and 62.5 and a corner
                     // radius of 16.
-                    float d = Mathf.Abs(x - c) - (half - r) , e2 = Mathf.Abs(y - c) - (half - r);
-                    float dist = new Vector2(Mathf.Max(d, 0), Mathf.Max(e2, 0)).magnitude + Mathf.Min(Mathf.Max(d, e2), 0) - r;
-                    float a = Mathf.Clamp01(0.5f - dist);
+                    float dx = Mathf.Abs(x - c) - (half - r), dy = Mathf.Abs(y - c) - (half - r);
+                    float d = new Vector2(Mathf.Max(dx, 0), Mathf.Max(dy, 0)).magnitude + Mathf.Min(Mathf.Max(dx, dy), 0) - r;
+                    float a = Mathf.Clamp01(0.5f - d);
                     px[y * SIZE + x] = new Color32(255, 255, 255, (byte)(a * 255));
                 }
             }
@@ -128,9 +128,9 @@ namespace RebindControls
             else if (device == "<Gamepad>" && PadNames.TryGetValue(control, out var p))
             {
                 // A Steam Deck falls back to the Xbox sheet where it has no sprite of its own.
-                string sheet = pad == InputDeviceType.PlayStation ? p.Item2
-                             : pad == InputDeviceType.SteamDeck ? p.Item3 ?? p.Item1
-                             : p.Item1;
+                string sheet = pad == InputDeviceType.PlayStation ? p.PlayStation
+                             : pad == InputDeviceType.SteamDeck ? p.SteamDeck ?? p.Xbox
+                             : p.Xbox;
                 // For example, buttonSouth on PlayStation gives "key_playstation_cross".
                 if (sheet != null) key = "key_" + sheet;
             }
@@ -201,8 +201,7 @@ namespace RebindControls
             { "leftButton", "mouse1" }, { "rightButton", "mouse2" }, { "middleButton", "scroll" },
         };
 
-        // Item1 = the Xbox sheet, Item2 = PlayStation's, Item3 = Steam Deck's,
-        // where it has one.
+        // The Xbox sheet, PlayStation's, and Steam Deck's where it has one.
         private static readonly Dictionary<string, (string Xbox, string PlayStation, string SteamDeck)> PadNames = new Dictionary<string, (string, string, string)>
         {
             { "buttonSouth", ("xbox_a", "playstation_cross", "steamdeck_a") }, { "buttonEast", ("xbox_b", "playstation_circle", "steamdeck_b") },
