@@ -174,7 +174,7 @@ namespace RebindControls
             {
                 GameSlot slot = Find(key);
                 // && binds before ||, so an override with no saved default is kept.
-                if (slot == null || Defaults.TryGetValue(key, out string td) && td != slot.Default)
+                if (slot == null || Defaults.TryGetValue(key, out string savedDefault) && savedDefault != slot.Default)
                     Overrides.Remove(key);
             }
             // Makes the next Tick write the pruned set into every asset.
