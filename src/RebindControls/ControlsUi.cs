@@ -83,16 +83,16 @@ namespace RebindControls {
       var all = new List<Entry> { new Entry { Kind = Kind.Note } };
       // The game's rows, under a header apiece.
       string map = null;
-      foreach (var slot in GameControls.Rows) {
-        if (slot.Map != map) {
-          map = slot.Map;
+      foreach (var row in GameControls.Rows) {
+        if (row.Map != map) {
+          map = row.Map;
           all.Add(new Entry { Kind = Kind.Header, Label = Lang.T(GameControls.MapTitle(map)), Section = "game:" + map });
         }
-        var one = new Entry { Kind = Kind.Control, Label = Lang.T(slot.Label), Scope = slot.Map };
-        foreach (var key in slot.Keys) one.Keys.Add(GameSlot(key));
-        foreach (var btn in slot.Buttons) one.Buttons.Add(GameSlot(btn));
-        one.FixedKeys.AddRange(slot.FixedKeys);
-        one.FixedButtons.AddRange(slot.FixedButtons);
+        var one = new Entry { Kind = Kind.Control, Label = Lang.T(row.Label), Scope = row.Map };
+        foreach (var key in row.Keys) one.Keys.Add(GameSlot(key));
+        foreach (var btn in row.Buttons) one.Buttons.Add(GameSlot(btn));
+        one.FixedKeys.AddRange(row.FixedKeys);
+        one.FixedButtons.AddRange(row.FixedButtons);
         all.Add(one);
       }
       // Mod keybinds, in the section of the mod that asked.
@@ -104,8 +104,7 @@ namespace RebindControls {
         var ks = kbs.FindAll(k => k.ModId == modId);
         all.Add(
             new Entry { Kind = Kind.Header, Label = Lang.T(ks[0].ModName ?? modId), Section = modId });
-        foreach (var key in ks) {
-          var k = key;
+        foreach (var k in ks) {
           // A label callback that throws or returns null falls back to the key's id.
           string PromptName() { try { return k.Label?.Invoke() ?? k.Id; } catch { return k.Id; } }
           var mod = new Entry { Kind = Kind.Control, Label = Lang.T(PromptName()) };
@@ -383,10 +382,10 @@ namespace RebindControls {
           if (key != _built) Rebuild(key);
         }
         // Navigation is relinked when a column appears or disappears.
-        var visibleTest = "";
+        var visible = "";
         foreach (var col in _columns)
-          visibleTest += col.Root.gameObject.activeInHierarchy ? "1" : "0";
-        if (visibleTest != _visibleKey) { _visibleKey = visibleTest; LinkNavigation(); }
+          visible += col.Root.gameObject.activeInHierarchy ? "1" : "0";
+        if (visible != _visibleKey) { _visibleKey = visible; LinkNavigation(); }
         // This runs after the rebuild check, so on first open the entries and cells already exist.
         if (opened) OnOpened();
         Countdowns();
@@ -503,9 +502,9 @@ namespace RebindControls {
           }
           if (entry.Kind == Kind.Control) {
             var slots = col.Pad ? entry.Buttons : entry.Keys;
-            var fixedGestures = col.Pad ? entry.FixedButtons : entry.FixedKeys;
+            var fixedPaths = col.Pad ? entry.FixedButtons : entry.FixedKeys;
             foreach (var slot in slots) Key(col, row, slot, device, line, i, null);
-            foreach (var f in fixedGestures) Key(col, row, null, device, line, i, null, fixedPath: f);
+            foreach (var f in fixedPaths) Key(col, row, null, device, line, i, null, fixedPath: f);
             // The name runs to the left of the cells.
             float width = Arrange(line, row, 568f, col.Width);
             Label(col, row, entry.Label, x: 0f, width: width - 20f, color: Color.white, scale: 1f, entry: entry);
@@ -652,7 +651,7 @@ namespace RebindControls {
           button.transition = Selectable.Transition.None;   // highlight is the glow's job.
           // Capture.Start gets the slot's own setter, so a finished capture writes through
           // GameControls or SetMod.
-          if (slot != null) { var s = slot; button.onClick.AddListener((UnityEngine.Events.UnityAction)new Action(() => Capture.Start(s.Id, s.Pad, s.Set))); }
+          if (slot != null) button.onClick.AddListener((UnityEngine.Events.UnityAction)new Action(() => Capture.Start(slot.Id, slot.Pad, slot.Set)));
           _cells.Add(cell);
         } else cap.raycastTarget = false;   // a fixed key is a key, not a target.
         cells.Add(cell);
@@ -682,7 +681,7 @@ namespace RebindControls {
                 mode = UnityEngine.UI.Navigation.Mode.Explicit,
                 selectOnUp = Near(col, i, -1, j),
                 selectOnDown = Near(col, i, 1, j),
-                selectOnLeft = j > 0 ? Sel(line[j - 1]) : (c > 0 ? (Selectable)(Last(columns[c - 1], i) ?? _tab) : _tab),
+                selectOnLeft = j > 0 ? Sel(line[j - 1]) : (c > 0 ? (Last(columns[c - 1], i) ?? _tab) : _tab),
                 selectOnRight = j < line.Count - 1 ? Sel(line[j + 1]) : (c < columns.Count - 1 ? First(columns[c + 1], i) : null)
               };
               line[j].GameObject.GetComponent<Button>().navigation = nav;
@@ -797,12 +796,12 @@ namespace RebindControls {
         var cam = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera : null;
         foreach (var cell in _cells) {
           if (cell.GameObject == null || cell.Glow == null) continue;
-          bool shut = cell.Slot != null && Capture.Text(cell.Slot.Id) != null;  // capturing.
+          bool capturing = cell.Slot != null && Capture.Text(cell.Slot.Id) != null;
           bool focused = mouse
               ? RectTransformUtility.RectangleContainsScreenPoint(cell.GameObject.GetComponent<RectTransform>(), pointer, cam)
               : selected != null && selected.Pointer == cell.GameObject.Pointer;
           // While capturing, alpha pulses between 0.6 and 1.0, about every 0.79 seconds (π / 4).
-          float want = shut ? 0.6f + 0.4f * Mathf.Abs(Mathf.Sin(Time.unscaledTime * 4f))
+          float want = capturing ? 0.6f + 0.4f * Mathf.Abs(Mathf.Sin(Time.unscaledTime * 4f))
                             : focused ? 0.9f : 0f;
           // Small differences are ignored, so a steady glow is not written every frame.
           if (Mathf.Abs(cell.Glow.color.a - want) > 0.01f)
